@@ -43,7 +43,7 @@ namespace ElleLix.HistClient.Database
 			QualityColumn + "=OPCQuality, " +
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
-			SourceColumn + "=" + (int)aaRetrievalSource.Analog + ", " +
+			SourceColumn + "=" + (int)aaSource.Extension + ", " +
 			wwParameterColumn + "=wwParameters, " +
 			wwUnitColumn + "=wwUnit \n" +
 			"  FROM History\n" +
@@ -59,7 +59,7 @@ namespace ElleLix.HistClient.Database
 			QualityColumn + "=OPCQuality, " +
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
-			SourceColumn + "=" + (int)aaRetrievalSource.Analog + ", " +
+			SourceColumn + "=" + (int)aaSource.Extension + ", " +
 			wwParameterColumn + "=wwParameters \n" +
 			"  FROM History\n" +
 			"    WHERE ";
@@ -74,7 +74,7 @@ namespace ElleLix.HistClient.Database
 			QualityColumn + "=OPCQuality, " +
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
-			SourceColumn + "=" + (int)aaRetrievalSource.Analog + ", " +
+			SourceColumn + "=" + (int)aaSource.Extension + ", " +
 			wwParameterColumn + "=wwParameters \n" +
 			"  FROM History\n" +
 			"    WHERE ";
@@ -90,7 +90,7 @@ namespace ElleLix.HistClient.Database
 			QualityColumn + "=OPCQuality, " +
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
-			SourceColumn + "=" + (int)aaRetrievalSource.Analog + ", " +
+			SourceColumn + "=" + (int)aaSource.Extension + ", " +
 			wwParameterColumn + "=wwParameters \n" +
 			"  FROM History\n" +
 			"    WHERE ";
@@ -659,7 +659,7 @@ namespace ElleLix.HistClient.Database
                         if (m_RetrievalMode == aaRetrievalMode.BestFit ||
                             m_RetrievalMode == aaRetrievalMode.Delta ||
                             m_RetrievalMode == aaRetrievalMode.Full ||
-                            m_RetrievalMode == aaRetrievalMode.Default)
+                            m_RetrievalMode == aaRetrievalMode.None)
                         {
                             StringBuilder expSB = PrepareExpressionQuery(server, tags);
                             // A caller that passes a parameter list gets @expression, which
@@ -732,7 +732,7 @@ namespace ElleLix.HistClient.Database
 			bool bOrderBy = false;
 			// Manual tables are also read for tags retrieved from History. They are skipped when
 			// expressions are present, because expressions cannot be applied to them.
-			if(aaRetrievalSource.AnalogHistoryOnly != m_Source)
+			if(aaRetrievalSource.ExtensionTablesOnly != m_Source)
 			{
 				if(bIsExpression)
 				{
@@ -1307,7 +1307,7 @@ namespace ElleLix.HistClient.Database
 					.Append(QualityColumn).Append("=192, ")
 					.Append(InSQLQualityColumn).Append("=0, ")
 					.Append(QualityDetailColumn).Append("=192, ") 
-					.Append(SourceColumn).Append("=").Append((int)aaRetrievalSource.EventHistory).Append(", ") 
+					.Append(SourceColumn).Append("=").Append((int)aaSource.EventHistory).Append(", ") 
                     .Append(wwParameterColumn).Append("=1 ") 
 					.Append(" FROM EventHistory eh ")
 						.Append("INNER JOIN Tag ON Tag.TagName=eh.TagName ")
@@ -1363,7 +1363,7 @@ namespace ElleLix.HistClient.Database
 					.Append(QualityConversion).Append(", ")
 					.Append(InSQLQualityColumn).Append("=Quality, ")
 					.Append(QualityDetailColumn).Append("=QualityDetail, ") 
-					.Append(SourceColumn).Append("=").Append((int)aaRetrievalSource.Manual).Append(", ")
+					.Append(SourceColumn).Append("=").Append((int)aaSource.ManualHistory).Append(", ")
                     .Append(wwParameterColumn).Append("=1 ") 
                     .Append(", ").Append(wwUnitColumn).Append("=NULL ") 
 					.Append(" FROM ").Append(tableName)
@@ -1462,7 +1462,7 @@ namespace ElleLix.HistClient.Database
 					.Append(QualityConversion).Append(", ")
 					.Append(InSQLQualityColumn).Append("=Quality, ")
 					.Append(QualityDetailConversion).Append(", ")
-					.Append(SourceColumn).Append("=").Append((int)aaRetrievalSource.Summary).Append(" FROM SummaryData sd ")
+					.Append(SourceColumn).Append("=").Append((int)aaSource.Summary).Append(" FROM SummaryData sd ")
 						.Append("JOIN SummaryHistory sh ON sd.LogKey=sh.LogKey ")
 						.Append("JOIN SummaryOperation so ")
 						.Append("ON sh.OperationKey=so.OperationKey ")

@@ -60,7 +60,7 @@ namespace ElleLix.HistClient.Database
 				// Orders by server first and then by tag name, and uses the server's own
 				// CompareTo. A tag built with the default constructor has no server and throws
 				// here.
-				int c = m_server.CompareTo(a.m_server);
+				int c = ((IComparable)m_server).CompareTo(a.m_server);
 				return c == 0 ? m_name.CompareTo(a.m_name) : c;
 			}
 			else
