@@ -683,6 +683,8 @@ namespace ElleLix.HistClient.Database
                 String SummaryQuery = string.Empty;
                 if ((server != null) && (server.IsVersion10Pt2OrHigher))
                 {
+                    // The 10.2 query reads the static ServerVersion, as in the single-tag FillIn.
+                    ServerVersion = server.ServerVersion;
                     SummaryQuery = GetBasicTagInformationQuery("WHERE Tag.TagName IN (" + (sb == null ? null : sb.ToString()) + ")");
                 }
                 else
