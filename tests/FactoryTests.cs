@@ -42,9 +42,13 @@ public class FactoryTests
         Assert.False(connect.Connected);
 
         connect.Server = (IServerInterface)aaServerFactory.Create("logon");
-        connect.Logon();
+        connect.QuickLogon();
         Assert.True(connect.Connected);
         Assert.Equal(aaServerState.LoggedOn, connect.Server.State);
+        connect.Server.LogOff();
+        Assert.Equal(aaServerState.LoggedOff, connect.Server.State);
+        connect.Logon();
+        Assert.True(connect.Connected);
 
         connect.Server = (IServerInterface)aaServerFactory.Create("no-such-historian");
         connect.QuickLogon();

@@ -67,7 +67,9 @@ public class RequestTests
     [InlineData("23.1")]
     public void FiltersOnTypeAndNameAndSortsByDescriptionDescending(string version)
     {
-        IServerInterface server = Historian.LogOn("filter-" + version, version);
+        // Two tags share a description, so the sort falls back to their names.
+        IServerInterface server = Historian.LogOn("filter-" + version, version,
+            data => data.Tables["Tag"].Select("TagName='Batch.Started'")[0]["Description"] = "Current batch");
 
         aaRequest analog = Request(server, new aaFilter { TagType = aaFilterTagType.Analog }, 10);
         Assert.Equal(new[] { "Reactor.Level", "Reactor.Temp", "Site.Reactor.Temp" }, analog.GetTags().Select(t => t.Name));
@@ -77,7 +79,7 @@ public class RequestTests
         Assert.Equal(new[] { "Pump.Running" }, Request(server, new aaFilter { IOAddress = "%Feed%" }).GetTags().Select(t => t.Name));
 
         aaRequest sorted = Request(server, new aaFilter { SortColumn = aaSortColumn.ByDescription, SortDirection = aaSortDirection.Descending });
-        Assert.Equal(new[] { "Site.Reactor.Temp", "Reactor.Temp", "Reactor.Level", "Pump.Running", "Batch.Name", "Batch.Started" },
+        Assert.Equal(new[] { "Site.Reactor.Temp", "Reactor.Temp", "Reactor.Level", "Pump.Running", "Batch.Started", "Batch.Name" },
             ReadForwardsAndBackwards(sorted));
         Assert.Equal(4, sorted.FindTag(1, "Batch"));
     }
