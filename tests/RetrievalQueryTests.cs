@@ -65,7 +65,7 @@ public class RetrievalQueryTests
 
         string top = Query(old, Options(aaRetrievalMode.Full, rowLimit: 50, source: aaRetrievalSource.ExtensionTablesOnly), temp);
         Assert.StartsWith("SELECT TOP 50 aaT=DateTime,", top);
-        Assert.DoesNotContain("aaUnit", top);
+        Assert.Contains("aaP=wwParameters, aaUnit=wwUnit \n  FROM History", top);
     }
 
     [Fact]
@@ -84,13 +84,13 @@ public class RetrievalQueryTests
         Assert.Contains("FROM History", parts[0]);
         Assert.Contains("TagName IN('Reactor.Temp','Batch.Name')", parts[0]);
         Assert.StartsWith("SELECT TOP 10 aaT=Dateadd(mi, 300, DateTime), aaN=eh.TagName, aaDV=NULL, aaSV=Description,", parts[1]);
-        Assert.Contains("aaS=3, aaP=1  FROM EventHistory eh INNER JOIN Tag ON Tag.TagName=eh.TagName WHERE  DateTime>='20250308 19:00:00.000' AND DateTime<='20250309 02:00:00.000'", parts[1]);
+        Assert.EndsWith("aaS=3, aaP=1 , aaUnit=NULL  FROM EventHistory eh INNER JOIN Tag ON Tag.TagName=eh.TagName WHERE  DateTime>='20250308 19:00:00.000' AND DateTime<='20250309 02:00:00.000' AND eh.TagName IN('Batch.Started') ", parts[1]);
         Assert.Contains("aaT=Dateadd(mi, 240, DateTime)", parts[2]);
         Assert.Contains("aaDV=Value,", parts[3]);
         Assert.Contains("aaS=1, aaP=1 , aaUnit=NULL  FROM ManualAnalogHistory WHERE  DateTime>='20250308 19:00:00.000'", parts[3]);
-        Assert.Contains("FROM ManualAnalogHistory WHERE  DateTime>='20250309 03:00:00.000' AND DateTime<='20250309 20:00:00.000'", parts[4]);
+        Assert.Contains("FROM ManualAnalogHistory WHERE  DateTime>='20250309 03:00:00.000' AND DateTime<='20250309 20:00:00.000' AND TagName IN('Reactor.Temp') ", parts[4]);
         Assert.Contains("aaDV=NULL, aaSV=CONVERT(nvarchar(512),Value)", parts[5]);
-        Assert.EndsWith("FROM ManualStringHistory WHERE  DateTime>='20250309 03:00:00.000' AND DateTime<='20250309 20:00:00.000' ORDER BY aaT", parts[6]);
+        Assert.EndsWith("FROM ManualStringHistory WHERE  DateTime>='20250309 03:00:00.000' AND DateTime<='20250309 20:00:00.000' AND TagName IN('Batch.Name')  ORDER BY aaT", parts[6]);
 
         Assert.DoesNotContain("FROM History", Query(server, Options(aaRetrievalMode.Delta, source: aaRetrievalSource.ManualHistoryOnly), temp));
         Assert.DoesNotContain("Manual", Query(server, Options(aaRetrievalMode.Delta, source: aaRetrievalSource.ExtensionTablesOnly), temp, batch));
@@ -104,8 +104,8 @@ public class RetrievalQueryTests
             Historian.Tag(server, "Reactor.Temp", aaTagType.Analog), Historian.Tag(server, "Pump.Running", aaTagType.Discrete));
 
         Assert.StartsWith("SELECT aaT=Dateadd(mi, 300, SummaryDate), aaN=stl.TagName, aaDV=Value,", query);
-        Assert.Contains("aaS=2 FROM SummaryData sd ", query);
-        Assert.Contains("AND SumDateDuration=3600000 AND SummaryDate>='20250115 05:00:00.000' AND SummaryDate<'20250115 06:00:00.000' UNION ALL SELECT", query);
+        Assert.Contains("aaS=2, aaP=1, aaUnit=NULL FROM SummaryData sd ", query);
+        Assert.Contains("AND SumDateDuration=3600000 AND SummaryDate>='20250115 05:00:00.000' AND SummaryDate<'20250115 06:00:00.000' AND stl.TagName IN('Reactor.Temp')  UNION ALL SELECT", query);
         Assert.EndsWith("TagName IN('Pump.Running') ", query);
     }
 
@@ -128,6 +128,9 @@ public class RetrievalQueryTests
         Assert.EndsWith("TagName IN('Pump.Running') ", parts[0]);
         Assert.Contains("DateTime>='20250115 09:56:00.000' AND DateTime<='20250115 11:00:00.000' AND wwRetrievalMode='Cyclic' AND wwVersion='Latest' AND wwCycleCount=64", parts[1]);
         Assert.EndsWith("TagName IN('Reactor.Temp') ", parts[1]);
+
+        // The same options used again for a tag that needs no averaging.
+        Assert.DoesNotContain("IN()", options.GetProcessDataQueryString(server, new ArrayList { pump }, Start, End, out average));
     }
 
     [Fact]

@@ -1,7 +1,11 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using ElleLix.HistClient.Database;
 using Xunit;
 
@@ -9,9 +13,9 @@ public class RetrievalTests
 {
     static readonly DateTime Day = new DateTime(2025, 1, 15);
 
-    static aaRetrievalOptions Options(aaRetrievalMode mode, int movingAverage = 0)
+    static aaRetrievalOptions Options(aaRetrievalMode mode, int movingAverage = 0, int rowLimit = 0)
     {
-        return new aaRetrievalOptions(aaRetrievalSource.Both, mode, 0, 12, 0, aaInterpolationType.ServerDefault, 0, 0,
+        return new aaRetrievalOptions(aaRetrievalSource.Both, mode, rowLimit, 12, 0, aaInterpolationType.ServerDefault, 0, 0,
             aaRetrievalVersion.Latest, aaTimeStampRules.ServerDefault, aaQualityRules.ServerDefault, aaStateCalculation.Average, "",
             0, movingAverage, 0);
     }
@@ -48,10 +52,26 @@ public class RetrievalTests
         IServerInterface server = Historian.LogOn("retrieval-average", "23.1");
         DataView view = Options(aaRetrievalMode.Delta, 3).GetProcessData(server, new ArrayList(Tags(server, "Reactor.Temp", "Reactor.Level")), Day, Day.AddDays(1));
 
-        view.RowFilter = "";
         Assert.Equal(20, view.Count);
         Assert.Equal(Enumerable.Range(0, 10).Select(i => 25.0 + 5 * i), Values(view, "Reactor.Temp"));
         Assert.Equal(51.0, Values(view, "Reactor.Level")[0]);
+    }
+
+    [Fact]
+    public void ManualAndEventPartsReturnTheRowsOfTheirOwnTagsUnderARowLimit()
+    {
+        IServerInterface server = Historian.LogOn("retrieval-parts", "23.1", data =>
+        {
+            data.Tables["ManualAnalogHistory"].Rows.Add(Day.AddHours(10), "Reactor.Temp", 99.0, "99", 192, 0, 192, 1, 1, null);
+            data.Tables["ManualAnalogHistory"].Rows.Add(Day.AddHours(10), "Site.Reactor.Temp", 98.0, "98", 192, 0, 192, 1, 1, null);
+            data.Tables["EventHistory"].Rows.Add(Day.AddHours(11), "Batch.Started", null, null, 192, 0, 192, 3, 1, null);
+            data.Tables["EventHistory"].Rows.Add(Day.AddHours(11), "Other.Event", null, null, 192, 0, 192, 3, 1, null);
+        });
+        DataView view = Options(aaRetrievalMode.Delta, rowLimit: 100).GetProcessData(server, new ArrayList(Tags(server, "Reactor.Temp", "Batch.Started")), Day, Day.AddDays(1));
+
+        Assert.Equal(14, view.Count);
+        Assert.Equal(new[] { "Batch.Started", "Reactor.Temp" }, view.Cast<DataRowView>().Select(r => (string)r["aaN"]).Distinct().OrderBy(n => n));
+        Assert.Contains(99.0, Values(view, "Reactor.Temp"));
     }
 
     [Fact]
@@ -73,9 +93,37 @@ public class RetrievalTests
         });
         aaTag[] tags = Tags(server, names);
         tags[0].Units = "degF";
+        Recorder recorder = new Recorder(server);
 
-        DataView view = Options(aaRetrievalMode.Delta).GetProcessData(server, new ArrayList(tags), Day, Day.AddDays(1));
+        DataView view = Options(aaRetrievalMode.Delta).GetProcessData((IServerInterface)recorder.GetTransparentProxy(), new ArrayList(tags), Day, Day.AddDays(1));
         Assert.Equal(names, view.Cast<DataRowView>().Select(r => (string)r["aaN"]).ToArray());
+        Assert.Equal(new[] { "UOM([" + names[0] + "],[degF]) as [" + names[0] + "];", "[" + names[1] + "] as [" + names[1] + "];",
+            "[" + names[2] + "] as [" + names[2] + "];" }, recorder.Expressions);
+    }
+
+    /// <summary>
+    /// Passes every call on to the server and keeps the @expression value of each batch it runs.
+    /// </summary>
+    class Recorder : RealProxy
+    {
+        readonly IServerInterface m_server;
+        public readonly List<string> Expressions = new List<string>();
+
+        public Recorder(IServerInterface server) : base(typeof(IServerInterface))
+        {
+            m_server = server;
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            if (call.MethodName == "CreateDataViewForWorker" && call.Args[1] is List<SqlParameter> param && param.Count > 0)
+            {
+                Expressions.Add((string)param[0].Value);
+            }
+            object[] args = call.Args;
+            return new ReturnMessage(call.MethodBase.Invoke(m_server, args), args, args.Length, call.LogicalCallContext, call);
+        }
     }
 
     [Fact]

@@ -60,7 +60,8 @@ namespace ElleLix.HistClient.Database
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
 			SourceColumn + "=" + (int)aaSource.Extension + ", " +
-			wwParameterColumn + "=wwParameters \n" +
+			wwParameterColumn + "=wwParameters, " +
+			wwUnitColumn + "=wwUnit \n" +
 			"  FROM History\n" +
 			"    WHERE ";
 
@@ -75,7 +76,8 @@ namespace ElleLix.HistClient.Database
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
 			SourceColumn + "=" + (int)aaSource.Extension + ", " +
-			wwParameterColumn + "=wwParameters \n" +
+			wwParameterColumn + "=wwParameters, " +
+			wwUnitColumn + "=wwUnit \n" +
 			"  FROM History\n" +
 			"    WHERE ";
 
@@ -91,7 +93,8 @@ namespace ElleLix.HistClient.Database
 			InSQLQualityColumn + "=Quality, " +
 			QualityDetailColumn + "=QualityDetail, " +
 			SourceColumn + "=" + (int)aaSource.Extension + ", " +
-			wwParameterColumn + "=wwParameters \n" +
+			wwParameterColumn + "=wwParameters, " +
+			wwUnitColumn + "=wwUnit \n" +
 			"  FROM History\n" +
 			"    WHERE ";
 
@@ -347,6 +350,7 @@ namespace ElleLix.HistClient.Database
                 if(param.Count > 0)
                 {
                     string tag;
+                    string unit;
                     string mergedExpressions = "";
                     string expression;
                     List<string> expressions = new List<string>();
@@ -354,8 +358,12 @@ namespace ElleLix.HistClient.Database
                     DataView dataview = null;
 					foreach(aaTag t in tags)
 					{
-						// tag aliasing
-                        if(t.Alias == null)
+						// unit conversion, as PrepareExpressionQuery writes it, else tag aliasing
+                        if(m_uomMap.TryGetValue(t.Name, out unit))
+                        {
+                            expression = String.Format(CultureInfo.InvariantCulture, "UOM([{0}],[{1}]) as [{0}];", t.Name, unit);
+                        }
+                        else if(t.Alias == null)
 						{
                             tag = t.Name;
 							expression = String.Format(CultureInfo.InvariantCulture,"[{0}] as [{1}];",t.Name,tag);
@@ -539,6 +547,7 @@ namespace ElleLix.HistClient.Database
 			StringBuilder sb = new StringBuilder();
 			ArrayList timeRanges = null;
 			m_AvgStartTime = startTime;
+			m_IsMovingAverage = false;
 			// Defaults for the average series, so the later CyclicHistory and ManualHistory calls
 			// have values even without a moving average.
 			m_AvgRowCount = m_iCycleCount;
@@ -843,8 +852,7 @@ namespace ElleLix.HistClient.Database
             if (sb.Length > 0)
                 sb.Append(" UNION ALL ");
 
-			// TOP needs its own column list. TopHistory has no unit column, while SelectHistory
-			// does, so the columns differ between the two forms.
+			// TOP needs its own column list, with the same columns as SelectHistory.
 			if(m_iRowLimit > 0)
 				sb.Append(SelectTop).Append(m_iRowLimit.ToString(CultureInfo.InvariantCulture)).Append(TopHistory);
 			else 
@@ -1309,11 +1317,13 @@ namespace ElleLix.HistClient.Database
 					.Append(QualityDetailColumn).Append("=192, ") 
 					.Append(SourceColumn).Append("=").Append((int)aaSource.EventHistory).Append(", ") 
                     .Append(wwParameterColumn).Append("=1 ") 
+                    .Append(", ").Append(wwUnitColumn).Append("=NULL ") 
 					.Append(" FROM EventHistory eh ")
 						.Append("INNER JOIN Tag ON Tag.TagName=eh.TagName ")
 						.Append("WHERE ")
 						.Append(DatetimeClause(m_lowerComparison, range.Start)).Append(" AND")
-						.Append(DatetimeClause(m_upperComparison, range.End));
+						.Append(DatetimeClause(m_upperComparison, range.End))
+						.Append(" AND eh.TagName IN(").Append(eventList).Append(") ");
 			}
 		}
 
@@ -1369,7 +1379,8 @@ namespace ElleLix.HistClient.Database
 					.Append(" FROM ").Append(tableName)
 						.Append(" WHERE ")
 						.Append(DatetimeClause(m_lowerComparison, range.Start)).Append(" AND")
-						.Append(DatetimeClause(m_upperComparison, range.End));
+						.Append(DatetimeClause(m_upperComparison, range.End))
+						.Append(" AND TagName IN(").Append(manualList).Append(") ");
 			}
 		}
 
@@ -1387,7 +1398,7 @@ namespace ElleLix.HistClient.Database
 				double total = 0;
 				samples.Clear();
 				// Limits the view to one tag at a time so each window only ever holds values of
-				// that tag. The row filter stays set on the view after the method returns.
+				// that tag.
 				dv.RowFilter = "aaN=" + aaQueryBuilder.PlainSingleQuote(tag.Name);
 
 				if(dv.Count >= m_MovingAverageValues)
@@ -1419,6 +1430,7 @@ namespace ElleLix.HistClient.Database
 						dv[0].Delete();
 				}
 			}
+			dv.RowFilter = "";
 		}
 
 		/// <summary>
@@ -1462,7 +1474,9 @@ namespace ElleLix.HistClient.Database
 					.Append(QualityConversion).Append(", ")
 					.Append(InSQLQualityColumn).Append("=Quality, ")
 					.Append(QualityDetailConversion).Append(", ")
-					.Append(SourceColumn).Append("=").Append((int)aaSource.Summary).Append(" FROM SummaryData sd ")
+					.Append(SourceColumn).Append("=").Append((int)aaSource.Summary).Append(", ")
+					.Append(wwParameterColumn).Append("=1, ")
+					.Append(wwUnitColumn).Append("=NULL FROM SummaryData sd ")
 						.Append("JOIN SummaryHistory sh ON sd.LogKey=sh.LogKey ")
 						.Append("JOIN SummaryOperation so ")
 						.Append("ON sh.OperationKey=so.OperationKey ")
@@ -1474,7 +1488,8 @@ namespace ElleLix.HistClient.Database
 						.Append("AND SumDateDuration=").Append(m_SummaryFrequency)
 						.Append(" AND ")
 						.Append("SummaryDate>='").Append(aaSqlTools.DateTimeToString(range.Start)).Append("' ")
-						.Append("AND SummaryDate<'").Append(aaSqlTools.DateTimeToString(range.End)).Append('\'');
+						.Append("AND SummaryDate<'").Append(aaSqlTools.DateTimeToString(range.End)).Append('\'')
+						.Append(" AND stl.TagName IN(").Append(inList).Append(") ");
 			}
 		}
 

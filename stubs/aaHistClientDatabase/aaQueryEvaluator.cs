@@ -1,7 +1,8 @@
 // Stand-in: the historian's SQL engine, which can't be had here. It answers the SQL that the
 // client library writes from the tables of a server's data file, and understands nothing more:
 // each UNION part reads the table its FROM names (AnalogTag stands for Tag), keeps the rows its
-// WHERE passes, in its ORDER BY, cut to its TOP, with the columns its select list names. Joins
+// WHERE passes, in its ORDER BY, cut to its TOP, with the columns its select list names; parts
+// whose select lists differ in length are refused, as SQL Server refuses them. Joins
 // are not made: the data file holds every column a query reads in the table it reads.
 // Retrieval modes and unit conversions are the historian's work and are not rebuilt: the ww
 // options are dropped, and History parts answer the stored rows of their tags and time range.
@@ -45,6 +46,11 @@ namespace ElleLix.HistClient.Database
             DataTable result = null;
             foreach (string part in parts)
             {
+                if (Split(SelectList(part), ",").Count != Split(SelectList(parts[0]), ",").Count)
+                {
+                    throw new InvalidOperationException("All queries combined using a UNION, INTERSECT or EXCEPT operator " +
+                        "must have an equal number of expressions in their target lists.");
+                }
                 DataTable table = Evaluate(part);
                 if (result == null)
                 {
