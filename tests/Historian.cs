@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using ElleLix.HistClient.Database;
 using Xunit;
 
@@ -36,5 +40,41 @@ static class Historian
     public static aaTag Tag(IServerBase server, string name, aaTagType type)
     {
         return new aaTag(name, server) { TypeAsTagType = type };
+    }
+
+    /// <summary>
+    /// Passes every call on to a server and keeps the text of each query it runs and the
+    /// @expression value of each batch.
+    /// </summary>
+    public class Recorder : RealProxy
+    {
+        readonly IServerInterface m_server;
+        public readonly List<string> Queries = new List<string>();
+        public readonly List<string> Expressions = new List<string>();
+
+        public Recorder(IServerInterface server) : base(typeof(IServerInterface))
+        {
+            m_server = server;
+        }
+
+        public IServerInterface Server
+        {
+            get { return (IServerInterface)GetTransparentProxy(); }
+        }
+
+        public override IMessage Invoke(IMessage message)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)message;
+            object[] args = call.Args;
+            if (call.MethodName.StartsWith("CreateDataView"))
+            {
+                Queries.Add((string)args[0]);
+            }
+            if (call.MethodName == "CreateDataViewForWorker" && args[1] is List<SqlParameter> param && param.Count > 0)
+            {
+                Expressions.Add((string)param[0].Value);
+            }
+            return new ReturnMessage(call.MethodBase.Invoke(m_server, args), args, args.Length, call.LogicalCallContext, call);
+        }
     }
 }

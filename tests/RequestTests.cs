@@ -85,6 +85,33 @@ public class RequestTests
     }
 
     [Fact]
+    public void FiltersOnSourceTagAndSortsBySourceServer()
+    {
+        IServerInterface server = Historian.LogOn("filter-source", "23.1", data =>
+        {
+            DataTable tags = data.Tables["Tag"];
+            DataRow replicated = tags.Select("TagName='Site.Reactor.Temp'")[0];
+            foreach (string[] copy in new[] { new[] { "Site.Reactor.Level", "Reactor.Level", "plant00" }, new[] { "Site.Pump.Running", "Pump.Running", "plant02" } })
+            {
+                DataRow tag = tags.Rows.Add(replicated.ItemArray);
+                tag["TagName"] = tag["HierarchicalName"] = copy[0];
+                tag["SourceTag"] = copy[1];
+                tag["SourceServer"] = copy[2];
+            }
+        });
+
+        aaRequest replicas = Request(server, new aaFilter { SourceTag = "%.%" });
+        Assert.Equal(3, replicas.Count);
+        Assert.Equal(new[] { "Site.Pump.Running", "Site.Reactor.Level", "Site.Reactor.Temp" }, replicas.GetTags().Select(t => t.Name));
+        Assert.Equal(2, replicas.FindTag(0, "Site.Reactor.T"));
+
+        aaRequest sorted = Request(server, new aaFilter { SortColumn = aaSortColumn.BySourceServer, SortDirection = aaSortDirection.Descending });
+        Assert.Equal(new[] { "Site.Pump.Running", "Site.Reactor.Temp", "Site.Reactor.Level", "Reactor.Temp", "Reactor.Level", "Pump.Running", "Batch.Started", "Batch.Name" },
+            ReadForwardsAndBackwards(sorted));
+        Assert.Equal(2, sorted.FindTag(0, "Site.Reactor.L"));
+    }
+
+    [Fact]
     public void HierarchicalNamesFilterAndSort()
     {
         IServerInterface server = Historian.LogOn("hierarchical", "23.1");
@@ -103,6 +130,8 @@ public class RequestTests
 
         Assert.Equal(2, request.Count);
         Assert.Null(request.GetTag(2));
+        Assert.Equal(1, request.FindTag(-1, "Batch.S"));
+        Assert.Equal(-1, request.FindTag(-1, "Reactor.T"));
         Assert.Equal(new[] { "Pump.Running", "Reactor.Level" }, request.GetTags().Select(t => t.Name));
         Assert.Equal(4, request.Count);
         Assert.Equal(new[] { "Reactor.Temp", "Site.Reactor.Temp" }, request.GetTags().Select(t => t.Name));

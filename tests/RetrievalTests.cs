@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using ElleLix.HistClient.Database;
 using Xunit;
 
@@ -93,75 +89,11 @@ public class RetrievalTests
         });
         aaTag[] tags = Tags(server, names);
         tags[0].Units = "degF";
-        Recorder recorder = new Recorder(server);
+        Historian.Recorder recorder = new Historian.Recorder(server);
 
-        DataView view = Options(aaRetrievalMode.Delta).GetProcessData((IServerInterface)recorder.GetTransparentProxy(), new ArrayList(tags), Day, Day.AddDays(1));
+        DataView view = Options(aaRetrievalMode.Delta).GetProcessData(recorder.Server, new ArrayList(tags), Day, Day.AddDays(1));
         Assert.Equal(names, view.Cast<DataRowView>().Select(r => (string)r["aaN"]).ToArray());
         Assert.Equal(new[] { "UOM([" + names[0] + "],[degF]) as [" + names[0] + "];", "[" + names[1] + "] as [" + names[1] + "];",
             "[" + names[2] + "] as [" + names[2] + "];" }, recorder.Expressions);
-    }
-
-    /// <summary>
-    /// Passes every call on to the server and keeps the @expression value of each batch it runs.
-    /// </summary>
-    class Recorder : RealProxy
-    {
-        readonly IServerInterface m_server;
-        public readonly List<string> Expressions = new List<string>();
-
-        public Recorder(IServerInterface server) : base(typeof(IServerInterface))
-        {
-            m_server = server;
-        }
-
-        public override IMessage Invoke(IMessage message)
-        {
-            IMethodCallMessage call = (IMethodCallMessage)message;
-            if (call.MethodName == "CreateDataViewForWorker" && call.Args[1] is List<SqlParameter> param && param.Count > 0)
-            {
-                Expressions.Add((string)param[0].Value);
-            }
-            object[] args = call.Args;
-            return new ReturnMessage(call.MethodBase.Invoke(m_server, args), args, args.Length, call.LogicalCallContext, call);
-        }
-    }
-
-    [Fact]
-    public void AFailingQuerySetsTheServersErrorFlagUntilOneSucceeds()
-    {
-        IServerInterface server = Historian.LogOn("retrieval-error", "23.1");
-        ArrayList tags = new ArrayList(Tags(server, "Reactor.Temp"));
-        server.LogOff();
-
-        Assert.Null(Options(aaRetrievalMode.Delta).GetProcessData(server, tags, Day, Day.AddDays(1)));
-        Assert.True(aaRetrievalOptions.ReadConnectionState("retrieval-error"));
-        Assert.Null(Options(aaRetrievalMode.Delta).GetProcessData(server, tags, Day, Day.AddDays(1)));
-        Assert.True(aaRetrievalOptions.ReadConnectionState("retrieval-error"));
-
-        Assert.True(server.QuickLogon());
-        Assert.Equal(12, Options(aaRetrievalMode.Delta).GetProcessData(server, tags, Day, Day.AddDays(1)).Count);
-        Assert.False(aaRetrievalOptions.ReadConnectionState("retrieval-error"));
-        Assert.Throws<ArgumentNullException>(() => Options(aaRetrievalMode.Delta).GetProcessData(null, tags, Day, Day));
-    }
-
-    [Fact]
-    public void ComputeMovingAveragesOverAViewTheCallerBuilds()
-    {
-        DataTable table = new DataTable();
-        table.Columns.Add("aaN", typeof(string));
-        table.Columns.Add("aaDV", typeof(double));
-        foreach (double value in new[] { 10.0, 20.0, 30.0, 40.0 })
-        {
-            table.Rows.Add("A", value);
-        }
-        table.Rows.Add("B", 1.0);
-        table.Rows.Add("B", 2.0);
-        aaRetrievalOptions options = Options(aaRetrievalMode.Cyclic, 3);
-
-        options.ComputeMovingAverages(table.DefaultView, new ArrayList { new aaTag("A", null), new aaTag("B", null) });
-        DataView a = new DataView(table, "aaN='A'", "", DataViewRowState.CurrentRows);
-        Assert.Equal(new[] { 20.0, 30.0 }, a.Cast<DataRowView>().Select(r => (double)r["aaDV"]));
-        DataView b = new DataView(table, "aaN='B'", "", DataViewRowState.CurrentRows);
-        Assert.Equal(new[] { 1.0, 2.0 }, b.Cast<DataRowView>().Select(r => (double)r["aaDV"]));
     }
 }

@@ -72,6 +72,28 @@ public class TagTests
         feedTag.FillIn();
         Assert.Equal("Temperature", feedTag.Dimension);
         Assert.Equal("Plant.Reactor.Temperature", feedTag.HierarchicalName);
+
+        aaTag[] feedTags = { new aaTag("Site.Reactor.Temp", http), new aaTag("Reactor.Level", http) };
+        aaTag.FillIn(feedTags);
+        Assert.Equal(Replication.ReplicatedTag, feedTags[0].TagCategory);
+        Assert.Equal("Reactor.Temp", feedTags[0].SourceTag);
+        Assert.Equal("plant01", feedTags[0].SourceServer);
+        Assert.Equal("Temperature", feedTags[0].Dimension);
+        Assert.Equal("Ratio", feedTags[1].Dimension);
+    }
+
+    [Theory]
+    [InlineData("23.0", false)]
+    [InlineData("23.1", true)]
+    [InlineData("24.0", true)]
+    public void ServersFrom23Pt1OnGetTheTagQueryWithLocalizedUnits(string version, bool localized)
+    {
+        Historian.Recorder recorder = new Historian.Recorder(Historian.LogOn("tags-query-" + version, version));
+        aaTag temp = new aaTag("Reactor.Temp", recorder.Server);
+        temp.FillIn();
+
+        Assert.Equal("degC", temp.Units);
+        Assert.Equal(localized, recorder.Queries[0].Contains("TagLocalizedPropertyInfo"));
     }
 
     [Fact]

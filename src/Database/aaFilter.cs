@@ -130,11 +130,12 @@ namespace ElleLix.HistClient.Database
         }
 
         /// <summary>
-        /// aaTag.IOAddressJoins when the address is filtered or sorted on, else "".
+        /// aaTag.IOAddressJoins when the address is filtered or sorted on, and
+        /// aaTag.ReplicationJoins when the source tag or server is, else "".
         /// </summary>
         public string IOAddressJoins
         {
-            get { return UsesAddress ? aaTag.IOAddressJoins : ""; }
+            get { return (UsesAddress ? aaTag.IOAddressJoins : "") + (UsesReplication ? aaTag.ReplicationJoins : ""); }
         }
 
         /// <summary>
@@ -153,6 +154,15 @@ namespace ElleLix.HistClient.Database
         private bool UsesAddress
         {
             get { return !string.IsNullOrWhiteSpace(IOAddress) || SortColumn == aaSortColumn.ByAddress; }
+        }
+
+        private bool UsesReplication
+        {
+            get
+            {
+                return !string.IsNullOrWhiteSpace(SourceTag) || !string.IsNullOrWhiteSpace(SourceServer) ||
+                    SortColumn == aaSortColumn.BySourceTag || SortColumn == aaSortColumn.BySourceServer;
+            }
         }
 
         private string SortColumnName

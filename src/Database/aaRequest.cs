@@ -882,7 +882,7 @@ namespace ElleLix.HistClient.Database
         {
             // (CursorName == null) => retrieving tag names via 'TOP'; DAServer / CSV File / Mirrored SQL / HTTP retrieval
             // In this condition, we would not be able to leverage the index from cache to query the requested tag.
-            if (CursorName == null && m_server.UseHttp == false)
+            if (CursorName == null)
             {
                 // Both sides are uppercased with the invariant culture, and the comparison also
                 // ignores case, so matching never depends on the current culture.

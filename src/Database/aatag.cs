@@ -1155,9 +1155,8 @@ namespace ElleLix.HistClient.Database
 
             string finalQuery = string.Empty;
             // The query shape depends on the static ServerVersion, which only FillIn() sets. A
-            // null version falls to the older template. The minor check applies to every major at
-            // or above 23, so 24.0 also takes the older branch.
-            if (ServerVersion != null && ServerVersion.Major >= 23 && ServerVersion.Minor >= 1)
+            // null version falls to the older template.
+            if (ServerVersion != null && ServerVersion >= new Version(23, 1))
             {
                // The inner query is formatted first and wrapped in parentheses, so the outer
                // template reads it as a derived table aliased Tag. Top N, the joins, the where

@@ -1,6 +1,6 @@
 // Stand-in for the historian's HTTP server class of the aaHistClientDatabase assembly: the same
-// data file and SQL as aaServer, and the paged tag feed of IServerInterface2, in pages of the
-// data file's PageSize.
+// data file and SQL as aaServer, with each tag's Dimension in every answer that lists tags, and
+// the paged tag feed of IServerInterface2, in pages of the data file's PageSize.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -37,6 +37,27 @@ namespace ElleLix.HistClient.Database
             }
             NextODataToken = start + pageSize < tags.Rows.Count ? (start + pageSize).ToString() : null;
             return page.DefaultView;
+        }
+
+        /// <summary>
+        /// An answer with a TagName column carries each tag's Dimension too, as the feed rows do.
+        /// </summary>
+        public override DataView CreateDataViewNoLock(string commandText)
+        {
+            DataView view = base.CreateDataViewNoLock(commandText);
+            DataTable result = view.Table;
+            if (result.Columns.Contains("TagName") && !result.Columns.Contains("Dimension"))
+            {
+                DataView dimensions = base.CreateDataViewNoLock("SELECT TagName, Dimension FROM Tag");
+                dimensions.Sort = "TagName";
+                result.Columns.Add("Dimension", typeof(string));
+                foreach (DataRow row in result.Rows)
+                {
+                    int found = dimensions.Find(row["TagName"]);
+                    row["Dimension"] = found >= 0 ? dimensions[found]["Dimension"] : DBNull.Value;
+                }
+            }
+            return view;
         }
 
         public DataView GetTag(string tagName)

@@ -3,7 +3,8 @@
 // each UNION part reads the table its FROM names (AnalogTag stands for Tag), keeps the rows its
 // WHERE passes, in its ORDER BY, cut to its TOP, with the columns its select list names; parts
 // whose select lists differ in length are refused, as SQL Server refuses them. Joins
-// are not made: the data file holds every column a query reads in the table it reads.
+// are not made: the data file holds every column a query reads in the table it reads, but a part
+// that reads SourceTag or SourceServer without joining ReplicationTag is refused.
 // Retrieval modes and unit conversions are the historian's work and are not rebuilt: the ww
 // options are dropped, and History parts answer the stored rows of their tags and time range.
 using System;
@@ -95,6 +96,11 @@ namespace ElleLix.HistClient.Database
             if (source == null)
             {
                 throw new InvalidOperationException("Invalid object name '" + tableName + "'.");
+            }
+            Match replicated = Regex.Match(Mask(sql), @"\bSource(Tag|Server)\b", Options);
+            if (replicated.Success && !Regex.IsMatch(Mask(sql), @"\bJOIN\s+ReplicationTag\b", Options))
+            {
+                throw new InvalidOperationException("Invalid column name '" + replicated.Value + "'.");
             }
 
             DataRow[] rows = source.Select(Filter(Clause(sql, @"\bWHERE\b", false), source),

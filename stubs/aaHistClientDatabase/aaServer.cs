@@ -144,7 +144,7 @@ namespace ElleLix.HistClient.Database
             }
         }
 
-        public DataView CreateDataViewNoLock(string commandText)
+        public virtual DataView CreateDataViewNoLock(string commandText)
         {
             if (m_evaluator == null)
             {
