@@ -56,6 +56,54 @@ public class TimeZoneTests
         Assert.Throws<NullReferenceException>(() => new aaTimeZone("nowhere standard time"));
     }
 
+    /// <summary>
+    /// Reads a zone of UTC-4 with an hour of daylight time that ends and starts at the given hour
+    /// of the given Sunday of a month (5 is the last), written into the test copy of the registry
+    /// and removed after.
+    /// </summary>
+    static aaTimeZone ZoneOfOwn(short endMonth, short endSunday, short endHour, short startMonth, short startSunday, short startHour)
+    {
+        short[] tzi = { 240, 0, 0, 0, -60, -1, 0, endMonth, 0, endSunday, endHour, 0, 0, 0, 0, startMonth, 0, startSunday, startHour, 0, 0, 0 };
+        const string key = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Time Zones\own standard time";
+        try
+        {
+            RegistryKey zone = Registry.LocalMachine.CreateSubKey(key);
+            zone.SetValue("Display", "(UTC-04:00) Own");
+            zone.SetValue("Std", "Own Standard Time");
+            zone.SetValue("Dlt", "Own Daylight Time");
+            zone.SetValue("TZI", tzi.SelectMany(BitConverter.GetBytes).ToArray());
+            zone.Close();
+            return new aaTimeZone("own standard time");
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(key, false);
+        }
+    }
+
+    [Fact]
+    public void ThresholdsAtMidnightAndOnTheLastSundayOfDecember()
+    {
+        // Paraguay's rules of 2022: daylight time ends on the fourth Sunday of March and starts
+        // on the first Sunday of October, both at midnight.
+        aaTimeZone midnight = ZoneOfOwn(3, 4, 0, 10, 1, 0);
+        aaTimeZone december = ZoneOfOwn(3, 1, 2, 12, 5, 2);
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        try
+        {
+            Assert.Equal("03/27/2022 00:00", midnight.EndForYear(2022));
+            Assert.Equal("10/02/2022 00:00", midnight.StartForYear(2022));
+            Assert.Equal("12/28/2025 02:00", december.StartForYear(2025));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+        Assert.Equal(new DateTime(2022, 10, 2, 3, 30, 0), midnight.ToUtc(new DateTime(2022, 10, 1, 23, 30, 0)));
+        Assert.Equal(new DateTime(2022, 10, 2, 4, 30, 0), midnight.ToUtc(new DateTime(2022, 10, 2, 1, 30, 0)));
+    }
+
     [Fact]
     public void ConvertToRangesSplitsAtEachThreshold()
     {

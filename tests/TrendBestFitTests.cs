@@ -61,9 +61,14 @@ public class TrendBestFitTests
         Assert.Equal(5.0, fit.m_lastValue);
         Assert.Equal(6, fit.m_numValuesSeen);
 
+        Assert.Equal(4UL, fit.m_minIndex);
+        Assert.Equal(3UL, fit.m_maxIndex);
+
         fit.Reset();
         Assert.Equal(1, fit.AssignValue(T0, 100.0));
         Assert.Equal(100.0, fit.m_minValue);
+        Assert.Equal(0UL, fit.m_minIndex);
+        Assert.Equal(0UL, fit.m_maxIndex);
     }
 
     [Fact]

@@ -77,14 +77,9 @@ namespace ElleLix.HistClient.Util
                 // weeks; an occurrence of 5 means the last one, so a date that spills into the
                 // next month is pulled back one week.
                 dt = dt.AddDays((7 + m_dayOfWeek - (int)dt.DayOfWeek) % 7 + (m_day - 1) * 7);
-                if (dt.Month > m_base.Month)
+                if (dt.Month != m_base.Month)
                 {
                     dt = dt.AddDays(-7f);
-                }
-                // A threshold at hour 0 is moved one day later.
-                if (m_base.Hour == 0)
-                {
-                    dt = dt.AddDays(1f);
                 }
             }
             return dt;

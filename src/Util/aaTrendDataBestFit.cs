@@ -116,6 +116,8 @@ namespace ElleLix.HistClient.Util
                 // m_index counts the samples after the first, so m_minIndex and m_maxIndex hold
                 // ordinals starting at 0.
                 m_index = 0;
+                m_minIndex = 0;
+                m_maxIndex = 0;
                 return 1;
             }
 
