@@ -2,9 +2,9 @@
 // client library writes from the tables of a server's data file, and understands nothing more:
 // each UNION part reads the table its FROM names (AnalogTag stands for Tag), keeps the rows its
 // WHERE passes, in its ORDER BY, cut to its TOP, with the columns its select list names; parts
-// whose select lists differ in length are refused, as SQL Server refuses them. Joins
-// are not made: the data file holds every column a query reads in the table it reads, but a part
-// that reads SourceTag or SourceServer without joining ReplicationTag is refused.
+// whose select lists differ in length are refused, as SQL Server refuses them. Joins are not
+// made: the data file holds every column a query reads in the table it reads, but a part that
+// reads SourceTag or SourceServer without joining ReplicationTag is refused.
 // Retrieval modes and unit conversions are the historian's work and are not rebuilt: the ww
 // options are dropped, and History parts answer the stored rows of their tags and time range.
 using System;
@@ -45,9 +45,10 @@ namespace ElleLix.HistClient.Database
 
             List<string> parts = Split(sql, @"\bUNION(\s+ALL)?\b");
             DataTable result = null;
+            int width = Split(SelectList(parts[0]), ",").Count;
             foreach (string part in parts)
             {
-                if (Split(SelectList(part), ",").Count != Split(SelectList(parts[0]), ",").Count)
+                if (Split(SelectList(part), ",").Count != width)
                 {
                     throw new InvalidOperationException("All queries combined using a UNION, INTERSECT or EXCEPT operator " +
                         "must have an equal number of expressions in their target lists.");
@@ -90,15 +91,16 @@ namespace ElleLix.HistClient.Database
 
         private DataTable Evaluate(string sql)
         {
-            Match from = Regex.Match(Mask(sql), @"\bFROM\s+(\w+)", Options);
+            string masked = Mask(sql);
+            Match from = Regex.Match(masked, @"\bFROM\s+(\w+)", Options);
             string tableName = from.Groups[1].Value == "AnalogTag" ? "Tag" : from.Groups[1].Value;
             DataTable source = from.Success ? m_data.Tables[tableName] : null;
             if (source == null)
             {
                 throw new InvalidOperationException("Invalid object name '" + tableName + "'.");
             }
-            Match replicated = Regex.Match(Mask(sql), @"\bSource(Tag|Server)\b", Options);
-            if (replicated.Success && !Regex.IsMatch(Mask(sql), @"\bJOIN\s+ReplicationTag\b", Options))
+            Match replicated = Regex.Match(masked, @"\bSource(Tag|Server)\b", Options);
+            if (replicated.Success && !Regex.IsMatch(masked, @"\bJOIN\s+ReplicationTag\b", Options))
             {
                 throw new InvalidOperationException("Invalid column name '" + replicated.Value + "'.");
             }
@@ -116,7 +118,7 @@ namespace ElleLix.HistClient.Database
                 return counted;
             }
 
-            Match top = Regex.Match(Mask(sql), @"\bTOP\s+(\d+)", Options);
+            Match top = Regex.Match(masked, @"\bTOP\s+(\d+)", Options);
             int limit = top.Success ? Math.Min(int.Parse(top.Groups[1].Value), rows.Length) : rows.Length;
             return Project(Regex.Replace(selectList, @"^\s*(DISTINCT\s+)?(TOP\s+\d+\s+)?", "", Options), source, rows, limit);
         }
