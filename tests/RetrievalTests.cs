@@ -96,4 +96,43 @@ public class RetrievalTests
         Assert.Equal(new[] { "UOM([" + names[0] + "],[degF]) as [" + names[0] + "];", "[" + names[1] + "] as [" + names[1] + "];",
             "[" + names[2] + "] as [" + names[2] + "];" }, recorder.Expressions);
     }
+
+    [Fact]
+    public void AFailingQuerySetsTheServersErrorFlagUntilOneSucceeds()
+    {
+        IServerInterface server = Historian.LogOn("retrieval-error", "23.1");
+        ArrayList tags = new ArrayList(Tags(server, "Reactor.Temp"));
+        server.LogOff();
+
+        Assert.Null(Options(aaRetrievalMode.Delta).GetProcessData(server, tags, Day, Day.AddDays(1)));
+        Assert.True(aaRetrievalOptions.ReadConnectionState("retrieval-error"));
+        Assert.Null(Options(aaRetrievalMode.Delta).GetProcessData(server, tags, Day, Day.AddDays(1)));
+        Assert.True(aaRetrievalOptions.ReadConnectionState("retrieval-error"));
+
+        Assert.True(server.QuickLogon());
+        Assert.Equal(12, Options(aaRetrievalMode.Delta).GetProcessData(server, tags, Day, Day.AddDays(1)).Count);
+        Assert.False(aaRetrievalOptions.ReadConnectionState("retrieval-error"));
+        Assert.Throws<ArgumentNullException>(() => Options(aaRetrievalMode.Delta).GetProcessData(null, tags, Day, Day));
+    }
+
+    [Fact]
+    public void ComputeMovingAveragesOverAViewTheCallerBuilds()
+    {
+        DataTable table = new DataTable();
+        table.Columns.Add("aaN", typeof(string));
+        table.Columns.Add("aaDV", typeof(double));
+        foreach (double value in new[] { 10.0, 20.0, 30.0, 40.0 })
+        {
+            table.Rows.Add("A", value);
+        }
+        table.Rows.Add("B", 1.0);
+        table.Rows.Add("B", 2.0);
+        aaRetrievalOptions options = Options(aaRetrievalMode.Cyclic, 3);
+
+        options.ComputeMovingAverages(table.DefaultView, new ArrayList { new aaTag("A", null), new aaTag("B", null) });
+        DataView a = new DataView(table, "aaN='A'", "", DataViewRowState.CurrentRows);
+        Assert.Equal(new[] { 20.0, 30.0 }, a.Cast<DataRowView>().Select(r => (double)r["aaDV"]));
+        DataView b = new DataView(table, "aaN='B'", "", DataViewRowState.CurrentRows);
+        Assert.Equal(new[] { 1.0, 2.0 }, b.Cast<DataRowView>().Select(r => (double)r["aaDV"]));
+    }
 }
