@@ -46,6 +46,10 @@ public class RequestTests
         Assert.Equal(0, request.FindTag(3, "Batch"));
         Assert.Equal(-1, request.FindTag(2, "Zzz"));
         Assert.Equal(-1, request.FindTag(4, "Reactor.Te", true));
+        // All six tags fit in the first read, so no cursor is opened.
+        aaRequest cached = Request(server, new aaFilter(), 10, 10);
+        Assert.Equal(4, cached.FindTag(0, "Reactor.Temp", true));
+        Assert.Equal(-1, cached.FindTag(4, "Reactor.Te", true));
 
         aaTag[] tags = request.GetTags();
         Assert.Equal(ByName, tags.Select(t => t.Name));
@@ -60,6 +64,18 @@ public class RequestTests
         Assert.Equal("Site.Reactor.Temp", request.GetTag(5).Name);
         ((IDisposable)request).Dispose();
         Assert.Null(request.Filter);
+    }
+
+    [Fact]
+    public void ATagWhoseCursorFetchFailedIsFetchedAgain()
+    {
+        IServerInterface server = Historian.LogOn("browse-refetch", "9.0");
+        aaRequest request = Request(server, new aaFilter());
+        server.LogOff();
+        Assert.Null(request.GetTag(5));
+
+        Assert.True(server.QuickLogon());
+        Assert.Equal("Site.Reactor.Temp", request.GetTag(5).Name);
     }
 
     [Theory]

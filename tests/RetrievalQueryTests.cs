@@ -107,6 +107,10 @@ public class RetrievalQueryTests
         Assert.Contains("aaS=2, aaP=1, aaUnit=NULL FROM SummaryData sd ", query);
         Assert.Contains("AND SumDateDuration=3600000 AND SummaryDate>='20250115 05:00:00.000' AND SummaryDate<'20250115 06:00:00.000' AND stl.TagName IN('Reactor.Temp')  UNION ALL SELECT", query);
         Assert.EndsWith("TagName IN('Pump.Running') ", query);
+
+        // With only analog tags no History part is written.
+        Assert.EndsWith("stl.TagName IN('Reactor.Temp') ", Query(server, Options(aaRetrievalMode.Delta, summaryFrequency: 3600000,
+            source: aaRetrievalSource.ExtensionTablesOnly), Historian.Tag(server, "Reactor.Temp", aaTagType.Analog)));
     }
 
     [Fact]
@@ -131,6 +135,11 @@ public class RetrievalQueryTests
 
         // The same options used again for a tag that needs no averaging.
         Assert.DoesNotContain("IN()", options.GetProcessDataQueryString(server, new ArrayList { pump }, Start, End, out average));
+
+        // With a resolution, the cycles are that many milliseconds long.
+        options = Options(aaRetrievalMode.Delta, movingAverage: 5, resolution: 1000, source: aaRetrievalSource.ExtensionTablesOnly);
+        options.GetProcessDataQueryString(server, new ArrayList { temp }, Start, End, out average);
+        Assert.Equal(new DateTime(2025, 1, 15, 9, 59, 56), options.MovingAvgStartTime);
     }
 
     [Fact]
@@ -145,6 +154,9 @@ public class RetrievalQueryTests
 
         Assert.EndsWith("AND TagName IN('Reactor.Temp','Reactor.Level')  AND wwExpression='UOM([Reactor.Temp],[degF])'", Query(server20, options, temp, level));
         Assert.Equal("degF", options.UomMap["Reactor.Temp"]);
+        aaTag twice = Historian.Tag(server20, "Reactor.Temp*2", aaTagType.Analog);
+        twice.IsExpression = true;
+        Assert.EndsWith("AND TagName IN('Reactor.Temp*2') ", Query(server20, options, twice));
 
         IServerInterface server23 = Historian.LogOn("query-23", "23.0");
         Assert.EndsWith("wwTimeZone='UTC' AND wwExpression='UOM([Reactor.Temp],[degF]) as [Reactor.Temp];[Reactor.Level] as [Reactor.Level]'",

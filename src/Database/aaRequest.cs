@@ -241,8 +241,10 @@ namespace ElleLix.HistClient.Database
                     if (cachedTag == null)
                     {
                         // FETCH ABSOLUTE counts from 1, so the zero-based index is shifted by one.
+                        // A failed fetch is not cached, so the index is fetched again next time.
                         cachedTag = FetchFromCursor(index + 1);
-                        UpdateCache(index, cachedTag);
+                        if (cachedTag != null)
+                            UpdateCache(index, cachedTag);
                     }
                     else
                     {
@@ -885,13 +887,13 @@ namespace ElleLix.HistClient.Database
             if (CursorName == null)
             {
                 // Both sides are uppercased with the invariant culture, and the comparison also
-                // ignores case, so matching never depends on the current culture.
+                // ignores case, so matching never depends on the current culture. An exact match
+                // compares the whole name.
                 startsWith = startsWith.ToUpper(CultureInfo.InvariantCulture);
                 for (int i = startingIndex; i < endingIndex; i++)
                 {
-                    if (m_filter.UseHierarchicalName ?
-                        this.GetTag(i).HierarchicalName.ToUpper(CultureInfo.InvariantCulture).StartsWith(startsWith, StringComparison.OrdinalIgnoreCase) :
-                        this.GetTag(i).Name.ToUpper(CultureInfo.InvariantCulture).StartsWith(startsWith, StringComparison.OrdinalIgnoreCase))
+                    string name = (m_filter.UseHierarchicalName ? this.GetTag(i).HierarchicalName : this.GetTag(i).Name).ToUpper(CultureInfo.InvariantCulture);
+                    if (exactMatch ? name == startsWith : name.StartsWith(startsWith, StringComparison.OrdinalIgnoreCase))
                         return i;
                 }
 

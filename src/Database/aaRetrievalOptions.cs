@@ -578,10 +578,9 @@ namespace ElleLix.HistClient.Database
 				m_AvgRowCount = m_iCycleCount + numMovingAvgSamples;
 
 				TimeSpan t = endTime - startTime;
-                // Negative, so the start moves backwards by numMovingAvgSamples cycle lengths. If
-                // m_iCycleCount is 0 this is a double division and gives infinity or NaN rather
-                // than throwing, and AddMilliseconds then throws.
-                double milliseconds = -(t.TotalMilliseconds/m_iCycleCount)*numMovingAvgSamples;
+                // Negative, so the start moves backwards by numMovingAvgSamples cycle lengths. A
+                // resolution gives the cycle length itself, as it takes priority over the count.
+                double milliseconds = -(m_iResolution > 0 ? m_iResolution : t.TotalMilliseconds/m_iCycleCount)*numMovingAvgSamples;
 				m_AvgStartTime = startTime.AddMilliseconds(milliseconds);
 
 				// The averaged analog tags leave the main list and are fetched only by the
@@ -702,18 +701,20 @@ namespace ElleLix.HistClient.Database
                         {
                             expSB.Append(String.Format(CultureInfo.InvariantCulture,"[{0}],[{1}];",pair.Key, pair.Value));
                         }
-                        // Turns the last semicolon into the closing bracket. This relies on
-                        // m_uomMap being non-empty. If only expressions are present, this
-                        // overwrites the opening parenthesis of "UOM(" instead.
-                        expSB[expSB.Length - 1] = ')';
+                        // Turns the last semicolon into the closing bracket. If only expressions
+                        // are present there is no unit to convert, and the clause is left out.
+                        if (m_uomMap.Count > 0)
+                        {
+                            expSB[expSB.Length - 1] = ')';
 
-                        aaSqlTools.AppendClause(sb, "wwExpression", expSB.ToString());
+                            aaSqlTools.AppendClause(sb, "wwExpression", expSB.ToString());
+                        }
                     }
                 }
-                else if(sb.Length >0)
+                else if(inList.Length >0)
                 {
-					// Only appended when a SELECT was written, so an empty batch never starts with
-					// AND.
+					// Only appended when a History SELECT was written, so an empty batch never
+					// starts with AND and a summary part gets no empty list.
 					sb.Append(" AND TagName IN(").Append(inList).Append(") ");
                 }
 					

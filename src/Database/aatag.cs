@@ -1241,7 +1241,7 @@ namespace ElleLix.HistClient.Database
                 if (svr != null && svr.IsVersion10Pt2OrHigher)
                 {
 
-                    DataView dataView = svr.CreateDataViewNoLock(string.Concat("SELECT ReplicationTagEntity.SourceTagName, ReplicationTagEntity.DestinationTagName, ReplicationServer.ReplicationServerName from ReplicationTagEntity ",
+                    DataView dataView = svr.CreateDataView(string.Concat("SELECT ReplicationTagEntity.SourceTagName, ReplicationTagEntity.DestinationTagName, ReplicationServer.ReplicationServerName from ReplicationTagEntity ",
                                                                                       "LEFT JOIN ReplicationServer ON ReplicationTagEntity.ReplicationServerKey=ReplicationServer.ReplicationServerKey ",
                                                                                                  "WHERE ReplicationTagEntity.SourceTagName IN (", aaQueryBuilder.SingleQuote(this.Name), ") order by ReplicationServer.ReplicationServerName,ReplicationTagEntity.DestinationTagName"));
 
