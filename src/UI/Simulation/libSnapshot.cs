@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace ElleLix.HistClient.UI.Simulation
 {
@@ -17,11 +18,11 @@ namespace ElleLix.HistClient.UI.Simulation
         internal static extern void sseDisconnect(int iReconnect);
 
         /// <summary>
-        /// The file name is marshalled as an ANSI string copied in only, so the native side cannot
-        /// return text through it.
+        /// The native side writes the file name as ANSI text into the caller's buffer, so pass a
+        /// StringBuilder with room for it.
         /// </summary>
         [DllImport(LibSnapshotDll, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void sseGetSnapshotDirFileName(string sFileName);
+        internal static extern void sseGetSnapshotDirFileName(StringBuilder sFileName);
 
 		/// <summary>
 		/// Returns an int flag; pair each handled request with sseSetRequestComplete.
