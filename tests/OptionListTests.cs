@@ -19,6 +19,10 @@ public class OptionListTests
         aaStringObjectPair bestFit = (aaStringObjectPair)modes[4];
         Assert.Equal(aaRetrievalMode.BestFit, bestFit.Object);
         Assert.Equal("Best fit", bestFit.ToString());
+        using (aaLocalizer.GetLocalizer("ElleLix.HistClient.CommonTypes.LocalizationDB"))
+        {
+        }
+        Assert.Equal("Best fit", aaTag.LocalizeRetrievalMode(aaRetrievalMode.BestFit));
         Assert.All(modes.Cast<aaStringObjectPair>(), p => Assert.False(string.IsNullOrEmpty(p.DisplayString)));
 
         Assert.Equal(new object[] { aaRetrievalMode.Cyclic, aaRetrievalMode.Delta, aaRetrievalMode.Full, aaRetrievalMode.ApplicationSetting },

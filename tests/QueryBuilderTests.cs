@@ -36,6 +36,8 @@ public class QueryBuilderTests
         Assert.Equal("SET QUOTED_IDENTIFIER OFF\r\nSELECT DISTINCT * FROM OPENQUERY(INSQL, \"SELECT * FROM Live\")" +
             "\r\n WHERE Quality = 0 OPTION (FAST 1)\r\nGROUP BY TagName\r\nORDER BY TagName\r\nDROP TABLE #t",
             q.ProduceSQLText(false));
+        Assert.Equal("SET QUOTED_IDENTIFIER OFF\r\nSELECT DISTINCT * FROM OPENQUERY(INSQL, \"SELECT * FROM Live\")" +
+            "\r\n WHERE Quality = 0 OPTION (FAST 1)\r\nGROUP BY TagName\r\nORDER BY TagName", q.ProduceSQLText(true));
     }
 
     [Fact]

@@ -20,9 +20,13 @@ namespace ElleLix.HistClient.Util
 			m_resourceManager = new ResourceManager( resourceName, a );
 		}
 
+		/// <summary>
+		/// The instance is shared by every caller of GetLocalizer, so disposing it only releases the
+		/// loaded resource sets; the manager reloads them on the next lookup.
+		/// </summary>
 		void IDisposable.Dispose()
 		{
-			m_resourceManager = null;
+			m_resourceManager.ReleaseAllResources();
 		}
 
 		public static aaLocalizer GetLocalizer( string resourceName )

@@ -122,6 +122,8 @@ namespace ElleLix.HistClient.Util
     /// <returns>The SQL query text.</returns>
     public string ProduceSQLText(bool excludeLinesAfterSelect)
     {
+      // Each call writes the whole query anew.
+      this.m_sb.Length = 0;
       // The OPENQUERY text below is wrapped in double quotes, which SQL Server reads as a string
       // literal only while QUOTED_IDENTIFIER is off.
       if (m_openQuery != null)
@@ -732,11 +734,11 @@ namespace ElleLix.HistClient.Util
       if (source.EndsWith("'", StringComparison.OrdinalIgnoreCase))
       {
         // a unicode string enclosed in single quotes (N prepended)
-        if (source.StartsWith("N'", StringComparison.OrdinalIgnoreCase))
+        if (source.Length > 2 && source.StartsWith("N'", StringComparison.OrdinalIgnoreCase))
           return source.Substring(2, source.Length - 3).Replace("''", "'");
 
         // remove the enclosing single quotes
-        if (source.StartsWith("'", StringComparison.OrdinalIgnoreCase))
+        if (source.Length > 1 && source.StartsWith("'", StringComparison.OrdinalIgnoreCase))
           return source.Substring(1, source.Length - 2).Replace("''", "'");
 
       }

@@ -215,9 +215,10 @@ namespace ElleLix.HistClient.Util
                 permission.Assert();
 
                 string keyPath = TIMEZONEREGISTRYPATH;
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath);
-                currentTZTimeZoneKeyNameForMachine = key.GetValue("TimeZoneKeyName").ToString().Trim(new char[1]);
-                key.Close();                
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath))
+                {
+                    currentTZTimeZoneKeyNameForMachine = key.GetValue("TimeZoneKeyName").ToString().Trim(new char[1]);
+                }
             }
             catch (Exception exc)
             {
