@@ -485,7 +485,7 @@ namespace ElleLix.HistClient.Database
                         // query runs on the shared connection without taking it itself.
                         foreach (System.Data.DataRowView row in 
                             svr.CreateDataViewNoLock("SELECT" + AdditionalQueryForRequest + 
-                    "\n    WHERE TagName IN (" + (sb == null ? null : sb.ToString()) + ")"))
+                    "\n    WHERE TagName IN (" + sb + ")"))
                         {
                             // The first column is TagName, which is the SortedList key. Rows for
                             // names not in the list are skipped, so duplicate names in the result
@@ -503,7 +503,7 @@ namespace ElleLix.HistClient.Database
                     {
                         foreach (System.Data.DataRowView row in 
                             svrDCM.GetDataSet("SELECT" + AdditionalQueryForRequest + 
-                            "\n    WHERE TagName IN (" + (sb == null ? null : sb.ToString()) + ")").Tables[0].DefaultView)
+                            "\n    WHERE TagName IN (" + sb + ")").Tables[0].DefaultView)
                         {
                             aaTag tag = (aaTag)tags[row[0]];
                             if (tag != null)
@@ -680,18 +680,18 @@ namespace ElleLix.HistClient.Database
 					sb.Append(aaQueryBuilder.SingleQuote(((aaTag)tags.GetByIndex(i)).Name));
 				}
 				IServerInterface svr = server as IServerInterface;
-                String SummaryQuery = string.Empty;
+                String query = string.Empty;
                 if ((server != null) && (server.IsVersion10Pt2OrHigher))
                 {
                     // The 10.2 query reads the static ServerVersion, as in the single-tag FillIn.
                     ServerVersion = server.ServerVersion;
-                    SummaryQuery = GetBasicTagInformationQuery("WHERE Tag.TagName IN (" + (sb == null ? null : sb.ToString()) + ")");
+                    query = GetBasicTagInformationQuery("WHERE Tag.TagName IN (" + sb + ")");
                 }
                 else
                 {
-                    SummaryQuery = "SELECT Tag.TagName, " +
+                    query = "SELECT Tag.TagName, " +
                         BasicQuery +
-                        "WHERE Tag.TagName IN (" + (sb == null ? null : sb.ToString()) + ")";
+                        "WHERE Tag.TagName IN (" + sb + ")";
                 }
                 if (svr != null)
 				{
@@ -700,7 +700,7 @@ namespace ElleLix.HistClient.Database
                         // The select puts TagName first, so row[0] keys into the SortedList.
                         // ReadFields then reads the remaining columns by name.
                         foreach (System.Data.DataRowView row in
-                            svr.CreateDataViewNoLock(SummaryQuery))
+                            svr.CreateDataViewNoLock(query))
 						{
 							aaTag tag = (aaTag)tags[row[0]];
 							if (tag != null)
@@ -713,7 +713,7 @@ namespace ElleLix.HistClient.Database
 					IServerDCM svrDCM = server as IServerDCM;
 					if (svrDCM != null)
 					{
-						foreach (System.Data.DataRowView row in svrDCM.GetDataSet(SummaryQuery).Tables[0].DefaultView)
+						foreach (System.Data.DataRowView row in svrDCM.GetDataSet(query).Tables[0].DefaultView)
 						{
 							aaTag tag = (aaTag)tags[row[0]];
 							if (tag != null)
