@@ -562,19 +562,15 @@ namespace ElleLix.HistClient.Database
                 if (this.m_filter.SummaryTagType > 0)
                 {
                     // Note: Filter on StructureTag first before joining TagRef with StructureTag and then StructureType
-                    query = this.m_group.SQLString
-                            + " JOIN StructureTag st "
-                            + " ON TagRef.TagName = st.TagName "
-                            + " JOIN StructureType stp "
-                            + " ON st.StructureId = stp.StructureId ";
+                    query = this.m_group.SQLString + aaTag.structureTagJoins;
 
                     if (this.m_filter.SummaryTagType.Equals(2))
                     {
-                        query += " and stp.StructureId = " + aaQueryBuilder.PlainSingleQuote("05A87510-0594-42CB-B7E8-6567037A8DFC");
+                        query += " and stp.StructureId = " + aaQueryBuilder.PlainSingleQuote(aaTag.idForStateSummaryTags);
                     }
                     else if (this.m_filter.SummaryTagType.Equals(1))
                     {
-                        query += " and stp.StructureId != " + aaQueryBuilder.PlainSingleQuote("05A87510-0594-42CB-B7E8-6567037A8DFC");
+                        query += " and stp.StructureId != " + aaQueryBuilder.PlainSingleQuote(aaTag.idForStateSummaryTags);
                     }
                 }
                 else

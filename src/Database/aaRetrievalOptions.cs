@@ -1400,7 +1400,7 @@ namespace ElleLix.HistClient.Database
 				samples.Clear();
 				// Limits the view to one tag at a time so each window only ever holds values of
 				// that tag.
-				dv.RowFilter = "aaN=" + aaQueryBuilder.PlainSingleQuote(tag.Name);
+				dv.RowFilter = TagNameColumn + "=" + aaQueryBuilder.PlainSingleQuote(tag.Name);
 
 				if(dv.Count >= m_MovingAverageValues)
 				{
