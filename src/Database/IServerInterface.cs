@@ -178,7 +178,7 @@ namespace ElleLix.HistClient.Database
         string GetLicenseServer();
 
         [DispId(0x60020064)]
-        bool LogIn(out string p0, Boolean passiveCall);
+        bool LogIn(out string statusMessage, Boolean passiveCall);
 
         /// <summary>
         /// Redeclared with new and the same DispId as in IServerBase, so that late-bound callers

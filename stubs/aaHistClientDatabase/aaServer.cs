@@ -287,7 +287,7 @@ namespace ElleLix.HistClient.Database
         public DataView GetAlarmsData(ArrayList tags, DateTime startTime, DateTime endTime) => throw new NotImplementedException();
         public List<string> GetSameDimensionEnggUnits(string inputEngineeringUnit) => throw new NotImplementedException();
         public string GetLicenseServer() => throw new NotImplementedException();
-        public bool LogIn(out string p0, bool passiveCall) => throw new NotImplementedException();
+        public bool LogIn(out string statusMessage, bool passiveCall) => throw new NotImplementedException();
         #endregion
     }
 
