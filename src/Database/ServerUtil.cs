@@ -319,8 +319,8 @@ namespace ElleLix.HistClient.Database {
 
             // If the tag list is empty or null, no IN filter is added, so annotations for every
             // tag are returned.
-            StringBuilder nostats = new StringBuilder();
-            AppendTags(nostats, tags); // Create string: 'tag a', 'tag b', ...
+            StringBuilder requested = new StringBuilder();
+            AppendTags(requested, tags); // Create string: 'tag a', 'tag b', ...
 
             StringBuilder ignoreds = new StringBuilder();
             AppendTags(ignoreds, ignoredTags); // the same as above.
@@ -350,8 +350,8 @@ namespace ElleLix.HistClient.Database {
                     .Append(" AND DateTime<").Append(SingleQuote(DateTimeToString(range.End)));
 
                 // Restrict to the requested tags and leave out the ignored ones.
-                if (nostats.Length > 0) {
-                    result.Append(" AND TagName IN (").Append(nostats).Append(")");
+                if (requested.Length > 0) {
+                    result.Append(" AND TagName IN (").Append(requested).Append(")");
                 }
 
                 // Ignored tags are excluded by NOT IN even when they also appear in the requested

@@ -184,11 +184,9 @@ namespace ElleLix.HistClient.Util
                 RegistryPermission permission = new RegistryPermission(RegistryPermissionAccess.Read, TIMEZONEREGISTRYPATH);
                 permission.Assert();
 
-                string keyPath = TIMEZONEREGISTRYPATH;
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath);
-                // Trim(new char[1]) removes trailing NUL characters that can be left in registry
-                // strings.
-                currentTZStandardNameForMachine = key.GetValue("StandardName").ToString().Trim(new char[1]);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(TIMEZONEREGISTRYPATH);
+                // Trim('\0') removes NUL characters that can be left in registry strings.
+                currentTZStandardNameForMachine = key.GetValue("StandardName").ToString().Trim('\0');
                 key.Close();
             }
             catch (Exception exc)
@@ -214,10 +212,9 @@ namespace ElleLix.HistClient.Util
                 RegistryPermission permission = new RegistryPermission(RegistryPermissionAccess.Read, TIMEZONEREGISTRYPATH);
                 permission.Assert();
 
-                string keyPath = TIMEZONEREGISTRYPATH;
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyPath))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(TIMEZONEREGISTRYPATH))
                 {
-                    currentTZTimeZoneKeyNameForMachine = key.GetValue("TimeZoneKeyName").ToString().Trim(new char[1]);
+                    currentTZTimeZoneKeyNameForMachine = key.GetValue("TimeZoneKeyName").ToString().Trim('\0');
                 }
             }
             catch (Exception exc)

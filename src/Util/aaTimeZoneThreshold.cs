@@ -34,7 +34,7 @@ namespace ElleLix.HistClient.Util
                                       GetShort(tzi, offset + 10) /* min */,
                                       GetShort(tzi, offset + 12) /* sec */,
                                       GetShort(tzi, offset + 14) /* milliSec */);
-                m_dayOfWeek = (int)GetShort(tzi, offset + 4);
+                m_dayOfWeek = GetShort(tzi, offset + 4);
  
                 m_day = GetShort(tzi, offset + 6);
                 // When the absolute flag is set, the day field is a day of the month and is added
@@ -79,7 +79,7 @@ namespace ElleLix.HistClient.Util
                 dt = dt.AddDays((7 + m_dayOfWeek - (int)dt.DayOfWeek) % 7 + (m_day - 1) * 7);
                 if (dt.Month != m_base.Month)
                 {
-                    dt = dt.AddDays(-7f);
+                    dt = dt.AddDays(-7);
                 }
             }
             return dt;

@@ -93,12 +93,11 @@ namespace ElleLix.HistClient.Util
                 // Each step is one millisecond short of an even share, and a one-millisecond gap
                 // follows it. Example: 10 s over 10 intervals gives 999 ms steps, so interval 0
                 // covers 0 to 999 ms and interval 1 starts at 1000 ms.
-                dInterval = dInterval / (double)m_numIntervals - 1;
+                dInterval = dInterval / m_numIntervals - 1;
                 iInterval = (long)dInterval;
 
-                // One millisecond is 10000 ticks.
-                TimeSpan stepSize = new TimeSpan(10000L * iInterval);
-                TimeSpan sdk = new TimeSpan(10000);
+                TimeSpan stepSize = new TimeSpan(TimeSpan.TicksPerMillisecond * iInterval);
+                TimeSpan gapSize = new TimeSpan(TimeSpan.TicksPerMillisecond);
 
                 DateTime traceTime = m_timeStart;
                 for (iCount = 0; iCount < m_numIntervals; iCount++)
@@ -120,7 +119,7 @@ namespace ElleLix.HistClient.Util
 
                     m_bestFitList.Add(bestFit);
 
-                    traceTime = traceTime.Add(sdk);
+                    traceTime = traceTime.Add(gapSize);
                 }
             }
             else
